@@ -241,7 +241,7 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 						// Ecriture du nom de l'appareil dans l'attribut
 						if (deviceNameAttribute != null)
 					{
-						deviceNameAttribute.ChangeFromString(this, logicalDeviceNameBuilder.ToString());
+						deviceNameAttribute.ChangeFromString(this, logicalDeviceNameBuilder.ToString().TrimEnd('\0'));
 					}
 				}
 			}
