@@ -30,8 +30,7 @@ namespace ParametersManager.Architecture
 
 		public T GetElement<T>(string path) where T : class
 		{
-			object element;
-			return this.elements.TryGetValue(path, out element) ? element as T : null;
+			return this.elements.GetValueOrDefault(path) as T;
 		}
 	}
 }
@@ -49,8 +48,7 @@ namespace ParametersManager
 
 		public IModel GetModel(string name)
 		{
-			IModel model;
-			return this.models.TryGetValue(name, out model) ? model : null;
+			return this.models.GetValueOrDefault(name);
 		}
 	}
 }
@@ -80,14 +78,12 @@ namespace ParametersManager.Valorizations.Model
 
 		public IConfiguration GetConfiguration(string name)
 		{
-			IConfiguration configuration;
-			return this.configurations.TryGetValue(name, out configuration) ? configuration : null;
+			return this.configurations.GetValueOrDefault(name);
 		}
 
 		public IGroup GetGroup(string name)
 		{
-			IGroup group;
-			return this.groups.TryGetValue(name, out group) ? group : null;
+			return this.groups.GetValueOrDefault(name);
 		}
 	}
 }
@@ -120,14 +116,12 @@ namespace ParametersManager.Valorizations.Configurations
 
 		public IAttribute GetAttribute(string name)
 		{
-			IAttribute attribute;
-			return this.attributes.TryGetValue(name, out attribute) ? attribute : null;
+			return this.attributes.GetValueOrDefault(name);
 		}
 
 		public IParameter GetParameter(string code)
 		{
-			IParameter parameter;
-			return this.parametersByCode.TryGetValue(code, out parameter) ? parameter : null;
+			return this.parametersByCode.GetValueOrDefault(code);
 		}
 
 		public IList<IParameter> GetParameters()
@@ -194,8 +188,7 @@ namespace ParametersManager.Valorizations.Parameters
 
 		public IExtendedAttribute GetAttribute(string name)
 		{
-			IExtendedAttribute attribute;
-			return this.attributes.TryGetValue(name, out attribute) ? attribute : null;
+			return this.attributes.GetValueOrDefault(name);
 		}
 	}
 }
