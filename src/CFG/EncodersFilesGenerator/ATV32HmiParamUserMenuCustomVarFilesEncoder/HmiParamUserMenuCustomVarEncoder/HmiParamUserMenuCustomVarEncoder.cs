@@ -128,11 +128,11 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 
 		public override void WriteInFile(ParametersManager.Valorizations.Files.IFileContent fileToEncode, Byte[] fileData)
 		{
-			this.UpdateParamteres(fileData);
+			this.UpdateParameters(fileData);
 			base.WriteInFile(fileToEncode, fileData);
 		}
 
-		private void UpdateParamteres(byte[] fileData)
+		private void UpdateParameters(byte[] fileData)
 		{
 			ParametersManagerBrick deviceModelManager = this.kernel.ElementsProvider.GetElement<ParametersManagerBrick>(HmiParamUserMenuCustomVarEncoder.MODEL_PATH);
 			IModel deviceParametersModel = deviceModelManager.GetModel("DeviceParameters");
