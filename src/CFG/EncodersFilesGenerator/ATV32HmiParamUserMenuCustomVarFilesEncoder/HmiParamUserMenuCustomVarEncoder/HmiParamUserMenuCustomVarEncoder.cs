@@ -163,7 +163,7 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 					IList<IParameter> myMenuparametersList = myMenuGroup.GetParameters();
 					if (myMenuparametersList != null)
 					{
-						SortedDictionary<int, int> dico = new SortedDictionary<int, int>();
+						SortedDictionary<int, int> codeByPosition = new SortedDictionary<int, int>();
 						foreach (IParameter myMenuParameter in myMenuparametersList)
 						{
 							IAttribute codeAttr = myMenuParameter.GetAttribute(PersonalisationCte.GetAttributeMyMenu());
@@ -183,7 +183,7 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 
 								codeAttr.ChangeFrom(this, code.ToString());
 
-								dico.Add(paramPosition, code);
+								codeByPosition.Add(paramPosition, code);
 							}
 							else
 							{
@@ -192,7 +192,7 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 						}
 						// Ajout des parametres dans le group TVMenuMyMenu
 						// Il est necessaire de le faire dans l'ordre pour eviter les bizarreries dans le HMI
-						foreach (KeyValuePair<int, int> keyValue in dico)
+						foreach (KeyValuePair<int, int> keyValue in codeByPosition)
 						{
 							String sParamCode = this.GetCodeFromRank(keyValue.Value);
 							tvmenuGroup.AddParameter(ParameterTool.GetParameter(PersonalisationCte.GetConfigurationRAM(), sParamCode, this.kernel), sParamCode);
