@@ -98,13 +98,11 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 						}
 					}
 				}
-				IConfiguration ramConfig;
-				ramConfig = deviceParametersModel.GetConfiguration("RAM");
+				IConfiguration ramConfig = deviceParametersModel.GetConfiguration("RAM");
 				if (ramConfig != null)
 				{
 					int pointer = PANIndex;
-					int counter = HmiParamUserMenuCustomVarEncoder.PANCounter;
-					byte[] pan = new byte[2 * counter];
+					byte[] pan = new byte[2 * HmiParamUserMenuCustomVarEncoder.PANCounter];
 					int position = 0;
 					for (int i = 0; i < HmiParamUserMenuCustomVarEncoder.PANCounter; i ++)
 					{
@@ -200,8 +198,7 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 					}
 				}
 
-				IConfiguration ethernetConfig;
-				ethernetConfig = deviceParametersModel.GetConfiguration("EthernetIPParameters");
+				IConfiguration ethernetConfig = deviceParametersModel.GetConfiguration("EthernetIPParameters");
 				if (ethernetConfig != null)
 				{
 					StringBuilder logicalDeviceNameBuilder = new StringBuilder();
@@ -253,8 +250,8 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 			IConfiguration config = ParameterTool.GetConfiguration(PersonalisationCte.GetConfigurationHMI(), this.kernel);
 			if (config != null)
 			{
-				ParametersManager.Valorizations.Attributes.IAttribute valRankAttribute = null;
-				IList<ParametersManager.Valorizations.Parameters.IParameter> lstParams = config.GetParameters();
+				IAttribute valRankAttribute = null;
+				IList<IParameter> lstParams = config.GetParameters();
 				for (int i = 0; i < lstParams.Count; i ++)
 				{
 					valRankAttribute = lstParams[i].GetAttribute(PersonalisationCte.GetAttributeValRank());
