@@ -235,8 +235,8 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 						}
 						param.GetAttribute("Value").ChangeFrom(this, val);
 					}
-						// Ecriture du nom de l'appareil dans l'attribut
-						if (deviceNameAttribute != null)
+					// Ecriture du nom de l'appareil dans l'attribut
+					if (deviceNameAttribute != null)
 					{
 						deviceNameAttribute.ChangeFromString(this, logicalDeviceNameBuilder.ToString().TrimEnd('\0'));
 					}
