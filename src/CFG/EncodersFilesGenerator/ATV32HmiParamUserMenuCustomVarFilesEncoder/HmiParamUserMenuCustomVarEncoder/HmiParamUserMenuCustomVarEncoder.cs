@@ -5,6 +5,7 @@ using System.Text;
 using VarFilesEncoder;
 using ParametersManager;
 using ParametersManager.Valorizations.Attributes;
+using ParametersManager.Valorizations.Files;
 using ParametersManager.Valorizations.Files.EncodingStrategy.Sizer;
 using ParametersManager.Valorizations.Files.EncodingStrategy.Encoding;
 using ParametersManager.Valorizations.Model;
@@ -32,7 +33,7 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 		#endregion Membres
 
 		#region Méthodes surchargées
-		public override Byte[] EncodeContent(ParametersManager.Valorizations.Files.IFileContent fileToEncode)
+		public override Byte[] EncodeContent(IFileContent fileToEncode)
 		{
 			Byte[] bytes = base.EncodeContent(fileToEncode);
 			bytes = this.UpdateBytes(bytes);
@@ -124,7 +125,7 @@ namespace HmiParamUserMenuCustomVarEncoder.src
 			return fileData;
 		}
 
-		public override void WriteInFile(ParametersManager.Valorizations.Files.IFileContent fileToEncode, Byte[] fileData)
+		public override void WriteInFile(IFileContent fileToEncode, Byte[] fileData)
 		{
 			this.UpdateParameters(fileData);
 			base.WriteInFile(fileToEncode, fileData);
